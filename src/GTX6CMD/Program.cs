@@ -1,0 +1,16 @@
+/*
+ * Program entry: runs Command with the arguments, returning its exit code.
+ */
+using System.ComponentModel.Design;
+using System.Xml.Serialization;
+
+namespace GTX6CMD
+{
+    class Program
+    {
+        static int Main(string[] args)
+        {
+            return new Command().Run(args);
+        }
+    }
+}
