@@ -42,7 +42,7 @@ public class Workspace : IDisposable
         return File(name);
     }
 
-    /// <summary>A PNG of w x h pixels painted by paint, at 60 dpi.</summary>
+    /// <summary>A PNG of w x h pixels painted by paint; read back at 96 dpi.</summary>
     public string Picture(string name, int w, int h, Func<int, int, Color> paint)
     {
         using(Bitmap bitmap = new Bitmap(w, h, PixelFormat.Format32bppArgb))
@@ -50,7 +50,6 @@ public class Workspace : IDisposable
             for(int y = 0; y < h; y++)
                 for(int x = 0; x < w; x++)
                     bitmap.SetPixel(x, y, paint(x, y));
-            bitmap.SetResolution(60, 60);
             bitmap.Save(File(name), ImageFormat.Png);
         }
         return File(name);
