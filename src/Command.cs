@@ -336,7 +336,7 @@ internal class Command
         File.Delete(szTemp);
         File.Delete(szDst);
 
-        return 0;
+        return cmd;
     }
     private int PrintFile_Poly(string szPrinter, GTOPTION Option, 
         Rectangle rcImage, string szFile, bool bWhite, double angle)
@@ -379,7 +379,7 @@ internal class Command
 
         File.Delete(szTemp);
         File.Delete(szDst);
-        return 0;
+        return cmd;
     }
     private int PrintFile_MMB(string szPrinter, GTOPTION Option, 
         Rectangle rcImage, string szFile, bool bWhite, double angle)
