@@ -790,9 +790,12 @@ int GTX6SPControlPrinter(const uint16_t *szPrinter, int32_t nType, int32_t nPara
     case 0:
     case 1:
     case 7:
-        st[nType == 0 ? CIRCULATION : nType == 1 ? CLEANING : FLUSH]++;
-        log_add(dir, "maintenance", "%s [%d]", stateKeys[nType == 0 ? CIRCULATION : nType == 1 ? CLEANING : FLUSH], nParam2);
+    {
+        int counter = nType == 0 ? CIRCULATION : nType == 1 ? CLEANING : FLUSH;
+        st[counter]++;
+        log_add(dir, "maintenance", "%s [%d]", stateKeys[counter], nParam2);
         break;
+    }
     case 2:
     case 3:
         st[PRINTING] = nType == 3;
