@@ -5,7 +5,6 @@
  */
 using System.Drawing;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 public class JobFileTests
@@ -16,14 +15,6 @@ public class JobFileTests
     private static string HalfRed(Workspace ws)
     {
         return ws.Picture("half.png", 96, 96, (x, y) => x < 48 ? Color.Red : Color.White);
-    }
-
-    /// <summary>Runs PRINT of a picture to a job file, which it returns.</summary>
-    private static string Print(Workspace ws, string name, string settings, string picture, params string[] keys)
-    {
-        string[] args = { "PRINT", "/X:" + ws.Settings(name + ".xml", settings), "/I:" + picture, "/A:" + ws.File(name) };
-        Assert.Equal(0, Workspace.Run(args.Concat(keys).ToArray()));
-        return ws.File(name);
     }
 
     /// <summary>The smallest rectangle that holds the preview's inked (opaque) pixels.</summary>
@@ -51,7 +42,7 @@ public class JobFileTests
     {
         using(Workspace ws = new Workspace())
         {
-            string szJob = Print(ws, "a.arx6", Both, HalfRed(ws), "/R:1000");
+            string szJob = ws.Print("a.arx6", Both, HalfRed(ws), "/R:1000");
             GTDATA data = ws.Extract(szJob);
             Assert.Equal("half.png", data.szJobName);
             Assert.Equal("10x12", data.szPlatenSize);
@@ -73,7 +64,7 @@ public class JobFileTests
         using(Workspace ws = new Workspace())
         {
             string szPicture = ws.Picture("t.png", 96, 96, (x, y) => y < 48 ? Color.Blue : Color.FromArgb(0, 0, 0, 0));
-            Bitmap preview = ws.Preview(Print(ws, "t.arx6", Both, szPicture, "/R:1000"));
+            Bitmap preview = ws.Preview(ws.Print("t.arx6", Both, szPicture, "/R:1000"));
             Assert.Equal(Color.Blue.ToArgb(), preview.GetPixel(150, 8).ToArgb());
             Assert.Equal(0, preview.GetPixel(150, 22).A);
         }
@@ -88,7 +79,7 @@ public class JobFileTests
         using(Workspace ws = new Workspace())
         {
             string szPicture = ws.Picture("r.png", 96, 96, (px, py) => Color.Green);
-            AssertNear(new Rectangle(x, y, w, h), InkBounds(ws.Preview(Print(ws, "p.arx6", Both, szPicture, keys.Split(' ')))));
+            AssertNear(new Rectangle(x, y, w, h), InkBounds(ws.Preview(ws.Print("p.arx6", Both, szPicture, keys.Split(' ')))));
         }
     }
 
@@ -98,8 +89,8 @@ public class JobFileTests
         using(Workspace ws = new Workspace())
         {
             string szPicture = ws.Picture("w.png", 96, 96, (x, y) => Color.White);
-            Assert.Equal(0, ws.Extract(Print(ws, "a.arx6", Both, szPicture, "/R:1000")).uiInkColor);
-            Assert.InRange(ws.Extract(Print(ws, "b.arx6", Both, szPicture, "/R:1000", "/W")).uiInkColor, 900, 961);
+            Assert.Equal(0, ws.Extract(ws.Print("a.arx6", Both, szPicture, "/R:1000")).uiInkColor);
+            Assert.InRange(ws.Extract(ws.Print("b.arx6", Both, szPicture, "/R:1000", "/W")).uiInkColor, 900, 961);
         }
     }
 
@@ -127,7 +118,7 @@ public class JobFileTests
     {
         using(Workspace ws = new Workspace())
         {
-            string szJob = Print(ws, "r.arx6", Both + "<bPause>true</bPause><byDoublePrint>2</byDoublePrint>", HalfRed(ws), "/R:1000", "/REVERSAL");
+            string szJob = ws.Print("r.arx6", Both + "<bPause>true</bPause><byDoublePrint>2</byDoublePrint>", HalfRed(ws), "/R:1000", "/REVERSAL");
             AssertNear(new Rectangle(150, 0, 15, 30), InkBounds(ws.Preview(szJob)));
             Assert.Equal(2, ws.Extract(szJob).byDoublePrint);
 
@@ -141,7 +132,7 @@ public class JobFileTests
     {
         using(Workspace ws = new Workspace())
         {
-            string szJob = Print(ws, "p.arx6", "<byInk>1</byInk><byHighlight>9</byHighlight>", HalfRed(ws), "/R:1000", "/POLY");
+            string szJob = ws.Print("p.arx6", "<byInk>1</byInk><byHighlight>9</byHighlight>", HalfRed(ws), "/R:1000", "/POLY");
             Assert.Equal(9, ws.Extract(szJob).byHighlight);
 
             string szX = ws.Settings("e.xml", "<byInk>1</byInk><byHighlight>6</byHighlight>");
@@ -154,7 +145,7 @@ public class JobFileTests
     {
         using(Workspace ws = new Workspace())
         {
-            string szJob = Print(ws, "m.arx6", "<byInk>2</byInk><byHighlight>7</byHighlight><byChoke>3</byChoke>", HalfRed(ws), "/R:1000", "/MMB");
+            string szJob = ws.Print("m.arx6", "<byInk>2</byInk><byHighlight>7</byHighlight><byChoke>3</byChoke>", HalfRed(ws), "/R:1000", "/MMB");
             GTDATA data = ws.Extract(szJob);
             Assert.Equal(2 * data.uiInkColor, data.uiInkWhite);
             Assert.Equal(7, data.byHighlight);
@@ -169,7 +160,7 @@ public class JobFileTests
     {
         using(Workspace ws = new Workspace())
         {
-            string szJob = Print(ws, "a.arx6", Both, HalfRed(ws), "/R:1000");
+            string szJob = ws.Print("a.arx6", Both, HalfRed(ws), "/R:1000");
             Assert.Equal(0, Workspace.Run("EXTRACT", "/A:" + szJob, "/I:" + ws.File("p.png"), "/S:01000100"));
             using(Bitmap preview = new Bitmap(ws.File("p.png")))
                 Assert.Equal(new Size(83, 100), preview.Size);
@@ -181,7 +172,7 @@ public class JobFileTests
     {
         using(Workspace ws = new Workspace())
         {
-            string szJob = Print(ws, "a.arx6", Both, HalfRed(ws), "/R:1000");
+            string szJob = ws.Print("a.arx6", Both, HalfRed(ws), "/R:1000");
             Assert.Equal(0, Workspace.Run("PRINTTIME", "/A:" + szJob, "/T:" + ws.File("t.txt")));
             Assert.Equal(ws.Extract(szJob).uiTime.ToString(), File.ReadAllText(ws.File("t.txt")).Trim());
         }
@@ -192,8 +183,8 @@ public class JobFileTests
     {
         using(Workspace ws = new Workspace())
         {
-            string szA = Print(ws, "a.arx6", Both, HalfRed(ws), "/R:1000");
-            string szB = Print(ws, "b.arx6", "<byPlatenSize>3</byPlatenSize>", HalfRed(ws), "/R:1000", "/L:0,2540");
+            string szA = ws.Print("a.arx6", Both, HalfRed(ws), "/R:1000");
+            string szB = ws.Print("b.arx6", "<byPlatenSize>3</byPlatenSize>", HalfRed(ws), "/R:1000", "/L:0,2540");
             Assert.Equal(0, Workspace.Run("MERGE", "/I:" + szA, "/A:" + szB, "/W:100", "/O:" + ws.File("m.arx6")));
             GTDATA data = ws.Extract(ws.File("m.arx6"));
             Assert.Equal(ws.Extract(szA).uiTime + ws.Extract(szB).uiTime - 30 + 100, data.uiTime);
@@ -208,8 +199,8 @@ public class JobFileTests
         using(Workspace ws = new Workspace())
         {
             string szColour = "<byPlatenSize>3</byPlatenSize>";
-            string szA = Print(ws, "a.arx6", szColour, HalfRed(ws), "/R:1000", "/L:0,0");
-            string szB = Print(ws, "b.arx6", szColour, HalfRed(ws), "/R:1000", "/L:1270,0");
+            string szA = ws.Print("a.arx6", szColour, HalfRed(ws), "/R:1000", "/L:0,0");
+            string szB = ws.Print("b.arx6", szColour, HalfRed(ws), "/R:1000", "/L:1270,0");
             string szOut = "/O:" + ws.File("g.arx6");
             Assert.Equal(0, Workspace.Run("GATHER", "/I:" + szA, "/A:" + szB, szOut));
             GTDATA data = ws.Extract(ws.File("g.arx6"));
@@ -217,13 +208,13 @@ public class JobFileTests
             Assert.Equal(dataA.uiTime, data.uiTime);
             Assert.Equal(dataA.uiInkColor + ws.Extract(szB).uiInkColor, data.uiInkColor);
 
-            string szC = Print(ws, "c.arx6", szColour + "<byHighlight>7</byHighlight>", HalfRed(ws), "/R:1000");
+            string szC = ws.Print("c.arx6", szColour + "<byHighlight>7</byHighlight>", HalfRed(ws), "/R:1000");
             Assert.Equal(-3307, Workspace.Run("GATHER", "/I:" + szA, "/A:" + szC, szOut));
             Assert.Equal(0, Workspace.Run("GATHER", "/I:" + szA, "/A:" + szC, szOut, "/M:TRUE"));
             Assert.Equal(dataA.uiTime + ws.Extract(szC).uiTime - 30, ws.Extract(ws.File("g.arx6")).uiTime);
 
             // Jobs of other platen sizes can neither gather nor stack.
-            string szD = Print(ws, "d.arx6", "<byPlatenSize>0</byPlatenSize>", HalfRed(ws), "/R:1000");
+            string szD = ws.Print("d.arx6", "<byPlatenSize>0</byPlatenSize>", HalfRed(ws), "/R:1000");
             Assert.Equal(-3306, Workspace.Run("GATHER", "/I:" + szA, "/A:" + szD, szOut));
             Assert.Equal(-3306, Workspace.Run("GATHER", "/I:" + szA, "/A:" + szD, szOut, "/M"));
         }
@@ -234,7 +225,7 @@ public class JobFileTests
     {
         using(Workspace ws = new Workspace())
         {
-            string szJob = Print(ws, "a.arx6", Both, HalfRed(ws), "/R:1000");
+            string szJob = ws.Print("a.arx6", Both, HalfRed(ws), "/R:1000");
             Assert.Equal(0, Workspace.Run("SEPARATE", "/I:" + szJob, "/W:" + ws.File("w.arx6"), "/C:" + ws.File("c.arx6")));
             GTDATA white = ws.Extract(ws.File("w.arx6"));
             GTDATA colour = ws.Extract(ws.File("c.arx6"));

@@ -36,10 +36,7 @@ public class PrinterTests
     /// <summary>A job file made by PRINT /A, for SEND.</summary>
     private static string Job(Workspace ws)
     {
-        string szX = ws.Settings("job.xml", "<byInk>2</byInk>");
-        string szI = ws.Picture("job.png", 8, 8, (x, y) => Color.Red);
-        Assert.Equal(0, Workspace.Run("PRINT", "/X:" + szX, "/I:" + szI, "/R:1000", "/A:" + ws.File("job.arx6")));
-        return ws.File("job.arx6");
+        return ws.Print("job.arx6", "<byInk>2</byInk>", ws.Picture("job.png", 8, 8, (x, y) => Color.Red), "/R:1000");
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -62,6 +63,14 @@ public class Workspace : IDisposable
         Directory.CreateDirectory(szDir);
         System.IO.File.WriteAllText(Path.Combine(szDir, "identity"), "version=2.10\nserial=S123\nmac=00:80:92:00:00:01\n");
         return szDir;
+    }
+
+    /// <summary>Runs PRINT of a picture to a job file, which it returns.</summary>
+    public string Print(string name, string settings, string picture, params string[] keys)
+    {
+        string[] args = { "PRINT", "/X:" + Settings(name + ".xml", settings), "/I:" + picture, "/A:" + File(name) };
+        Assert.Equal(0, Run(args.Concat(keys).ToArray()));
+        return File(name);
     }
 
     /// <summary>The settings of a job file, read by the EXTRACT command.</summary>
