@@ -189,9 +189,8 @@ partial class Utility
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(TYPE));
             // Append false overwrites an existing file; UTF8Encoding(false) writes no byte order
             // mark, matching what LoadXML reads.
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(file, false, new System.Text.UTF8Encoding(false));
-            serializer.Serialize(sw, value);
-            sw.Close();
+            using(System.IO.StreamWriter sw = new System.IO.StreamWriter(file, false, new System.Text.UTF8Encoding(false)))
+                serializer.Serialize(sw, value);
             nResult = true;
         }
         catch
