@@ -137,11 +137,16 @@ class GTApi
         try
         {
             // GetHbitmap makes a new GDI bitmap that this method owns and deletes once the native
-            // call returns.
+            // call returns or throws.
             IntPtr hBitmap = bitmap.GetHbitmap();
-            int nResult = _PrintBitmap(szPrinter, Option, rcImage, hBitmap);
-            DeleteObject(hBitmap);
-            return nResult;
+            try
+            {
+                return _PrintBitmap(szPrinter, Option, rcImage, hBitmap);
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
         catch
         {
