@@ -287,7 +287,11 @@ internal class Command
             cmd = PrintFile(szPrinter, Option, rcImage, szFile, bWhite, angle);
 
         if(cmd < 0)
+        {
+            if(szFileA == null && (szFileW != null || szFileC != null))
+                File.Delete(Option.szFileName);
             return cmd;
+        }
 
         if(szFileW == null && szFileC == null)
             return cmd;
@@ -320,11 +324,19 @@ internal class Command
         int cmd = PrintFile("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
             rcImage, szFile, bWhite, angle);
         if(cmd < 0)
+        {
+            File.Delete(szTemp);
+            File.Delete(szDst);
             return cmd;
+        }
 
         cmd = GTApi.ReversalData(szTemp, szDst, Option.byDoublePrint);
         if(cmd < 0)
+        {
+            File.Delete(szTemp);
+            File.Delete(szDst);
             return cmd;
+        }
 
         if(szDst2 == null)
             cmd = GTApi.PrintData(szPrinter, szDst, 
@@ -364,11 +376,19 @@ internal class Command
         int cmd = PrintFile("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
             rcImage, szFile, bWhite, angle);
         if(cmd < 0)
+        {
+            File.Delete(szTemp);
+            File.Delete(szDst);
             return cmd;
+        }
 
         cmd = GTApi.PolyEData(szTemp, szDst, mode);
         if(cmd < 0)
+        {
+            File.Delete(szTemp);
+            File.Delete(szDst);
             return cmd;
+        }
 
         if(szDst2 == null)
             cmd = GTApi.PrintData(szPrinter, szDst,
@@ -403,21 +423,41 @@ internal class Command
         int cmd = PrintFile("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
             rcImage, szFile, bWhite, angle);
         if(cmd < 0)
+        {
+            File.Delete(szTemp1);
+            File.Delete(szTemp2);
+            File.Delete(szDst);
             return cmd;
+        }
 
         cmd = GTApi.SeparateData(szTemp1, szTemp2, szDst);
         if(cmd < 0)
+        {
+            File.Delete(szTemp1);
+            File.Delete(szTemp2);
+            File.Delete(szDst);
             return cmd;
+        }
 
         Option.byChoke = byChoke;
         cmd = PrintFile("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
             rcImage, szFile, bWhite, angle);
         if(cmd < 0)
+        {
+            File.Delete(szTemp1);
+            File.Delete(szTemp2);
+            File.Delete(szDst);
             return cmd;
+        }
 
         cmd = GTApi.StackData_MMB(szTemp2, szTemp1, 0, Option.byHighlight, szDst);
         if(cmd < 0)
+        {
+            File.Delete(szTemp1);
+            File.Delete(szTemp2);
+            File.Delete(szDst);
             return cmd;
+        }
 
         if(szDst2 == null)
             cmd = GTApi.PrintData(szPrinter, szDst,
@@ -457,14 +497,16 @@ internal class Command
         {
             byte byTransLayer = Option.byTransLayer;
             Option.byTransLayer = 0;
-            cmd = PrintImage(szPrinter, Option, rcImage, angle, BitmapBGR(bmpImage, bWhite));
+            using(Bitmap bmpBGR = BitmapBGR(bmpImage, bWhite))
+                cmd = PrintImage(szPrinter, Option, rcImage, angle, bmpBGR);
             Option.byTransLayer = byTransLayer;
         }
         else if(Option.byInk == 0)
         {
             byte byTransLayer = Option.byTransLayer;
             Option.byTransLayer = 0;
-            cmd = PrintImage(szPrinter, Option, rcImage, angle, BitmapBGRA(bmpImage, bWhite));
+            using(Bitmap bmpBGRA = BitmapBGRA(bmpImage, bWhite))
+                cmd = PrintImage(szPrinter, Option, rcImage, angle, bmpBGRA);
             Option.byTransLayer = byTransLayer;
         }
         else
@@ -473,18 +515,25 @@ internal class Command
             string szFileName = Option.szFileName;
             Option.byTransLayer = 1;
             Option.szFileName = szTempFile;
-            cmd = PrintImage("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
-                rcImage, angle, BitmapAlpha(bmpImage));
+            using(Bitmap bmpAlpha = BitmapAlpha(bmpImage))
+                cmd = PrintImage("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
+                    rcImage, angle, bmpAlpha);
             if(cmd < 0)
+            {
+                bmpImage.Dispose();
+                File.Delete(szTempFile);
                 return cmd;
+            }
             Option.byTransLayer = 2;
             Option.szTransFile = szTempFile;
             Option.szFileName = szFileName;
-            cmd = PrintImage(szPrinter, Option, rcImage, angle, BitmapBGR(bmpImage, bWhite));
+            using(Bitmap bmpBGR = BitmapBGR(bmpImage, bWhite))
+                cmd = PrintImage(szPrinter, Option, rcImage, angle, bmpBGR);
             Option.byTransLayer = 1;
             Option.szTransFile = "";
             File.Delete(szTempFile);
         }
+        bmpImage.Dispose();
 
         return cmd;
     }
@@ -600,9 +649,14 @@ internal class Command
             bmpDest.UnlockBits(bits);
             cmd = GTApi.ProcessImage(hPrinter, rcStrip.Size, img, i);
             if(cmd < 0)
+            {
+                gDest.Dispose();
+                bmpDest.Dispose();
                 return cmd;
+            }
         }
         gDest.Dispose();
+        bmpDest.Dispose();
 
         cmd = GTApi.ClosePrinter(hPrinter);
         return cmd;
@@ -781,7 +835,9 @@ internal class Command
 
     private int AddPreview(string fileIn, string fileOut)
     {
-        string filePreview = Path.ChangeExtension(Path.GetTempFileName(), ".png");
+        string fileTemp = Path.GetTempFileName();
+        string filePreview = Path.ChangeExtension(fileTemp, ".png");
+        File.Delete(fileTemp);
         GTDATA gtData = default(GTDATA);
         Size sizeImage = new Size(138, 163);
         int cmd = GTApi.ExtractData(fileIn, ref gtData, filePreview, sizeImage);
@@ -809,6 +865,7 @@ internal class Command
         }
         image.Dispose();
         bitmap.Save(filePreview, ImageFormat.Png);
+        bitmap.Dispose();
         cmd = GTApi.AddPreview(fileIn, filePreview, fileOut);
         File.Delete(filePreview);
 
