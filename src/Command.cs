@@ -143,7 +143,7 @@ internal class Command
                 return -3113;
             if(paser["AC"].IsExist() && !paser["AC"].IsFilePath())
                 return -3114;
-            paser["P"] = "Brother GTX-6 Extra Colors ORGR FileOutput";
+            paser["P"] = CmdApi.DummyDriver;
         }
 
         if(paser["L"].IsExist() && paser["O"].IsExist())
@@ -272,7 +272,7 @@ internal class Command
         {
             bMMB = true;
             Option.byChoke += 4;
-            Option.uiReserved1 |= 0x00010000;
+            Option.uiReserved1 |= CmdApi.ConfigMMC;
         }
 
         int cmd = 0;
@@ -320,8 +320,8 @@ internal class Command
         string szDst = Path.GetTempFileName();
         string szDst2 = Option.szFileName;
         Option.szFileName = szTemp;
-        Option.uiReserved1 |= 0x00020000;
-        int cmd = PrintFile("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
+        Option.uiReserved1 |= CmdApi.ConfigReversal;
+        int cmd = PrintFile(CmdApi.DummyDriver, Option, 
             rcImage, szFile, bWhite, angle);
         if(cmd < 0)
         {
@@ -373,7 +373,7 @@ internal class Command
         Option.szFileName = szTemp;
         Option.byHighlight = 5;
 
-        int cmd = PrintFile("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
+        int cmd = PrintFile(CmdApi.DummyDriver, Option, 
             rcImage, szFile, bWhite, angle);
         if(cmd < 0)
         {
@@ -420,7 +420,7 @@ internal class Command
         string szDst2 = Option.szFileName;
         Option.szFileName = szTemp1;
         Option.byChoke = 10;
-        int cmd = PrintFile("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
+        int cmd = PrintFile(CmdApi.DummyDriver, Option, 
             rcImage, szFile, bWhite, angle);
         if(cmd < 0)
         {
@@ -440,7 +440,7 @@ internal class Command
         }
 
         Option.byChoke = byChoke;
-        cmd = PrintFile("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
+        cmd = PrintFile(CmdApi.DummyDriver, Option, 
             rcImage, szFile, bWhite, angle);
         if(cmd < 0)
         {
@@ -490,7 +490,7 @@ internal class Command
             return -2002;
         }
 
-        if((Option.uiReserved1 & 0x00020000) != 0)
+        if((Option.uiReserved1 & CmdApi.ConfigReversal) != 0)
             bmpImage.RotateFlip(RotateFlipType.RotateNoneFlipX);
 
         if(!Image.IsAlphaPixelFormat(bmpImage.PixelFormat))
@@ -516,7 +516,7 @@ internal class Command
             Option.byTransLayer = 1;
             Option.szFileName = szTempFile;
             using(Bitmap bmpAlpha = BitmapAlpha(bmpImage))
-                cmd = PrintImage("Brother GTX-6 Extra Colors ORGR FileOutput", Option, 
+                cmd = PrintImage(CmdApi.DummyDriver, Option, 
                     rcImage, angle, bmpAlpha);
             if(cmd < 0)
             {

@@ -1,8 +1,6 @@
 /*
  * Program entry: runs Command with the arguments, returning its exit code.
  */
-using System.ComponentModel.Design;
-using System.Xml.Serialization;
 
 namespace GTX6CMD
 {
