@@ -221,8 +221,8 @@ internal class Command
             {
                 double bias = (double)paser["R"].ToInteger() / 1000;
                 Image image = Image.FromFile(szFile);
-                rcImage.Width = (int)(dpi * bias * (double)image.Width / image.HorizontalResolution);
-                rcImage.Height = (int)(dpi * bias * (double)image.Height / image.VerticalResolution);
+                rcImage.Width = (int)(dpi * bias * image.Width / image.HorizontalResolution);
+                rcImage.Height = (int)(dpi * bias * image.Height / image.VerticalResolution);
                 image.Dispose();
             }
             catch
@@ -852,13 +852,12 @@ internal class Command
                 g.Clear(Color.White);
             else
             {
-                int style = (int)System.Drawing.Drawing2D.HatchStyle.LargeCheckerBoard;
                 Color foreColor = Color.FromArgb(190, 190, 190);
                 Color backColor = Color.FromArgb(240, 240, 240);
                 using(System.Drawing.Drawing2D.HatchBrush
-                    lgbr = new System.Drawing.Drawing2D.HatchBrush((System.Drawing.Drawing2D.HatchStyle)style, foreColor, backColor))
+                    brush = new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.LargeCheckerBoard, foreColor, backColor))
                 {
-                    g.FillRectangle(lgbr, 0, 0, image.Width, image.Height);
+                    g.FillRectangle(brush, 0, 0, image.Width, image.Height);
                 }
             }
             g.DrawImage(image, 0, 0, image.Width, image.Height);
