@@ -219,10 +219,10 @@ internal class Command
         {
             try
             {
-                double bias = (double)paser["R"].ToInteger() / 1000;
+                double scale = (double)paser["R"].ToInteger() / 1000;
                 Image image = Image.FromFile(szFile);
-                rcImage.Width = (int)(dpi * bias * image.Width / image.HorizontalResolution);
-                rcImage.Height = (int)(dpi * bias * image.Height / image.VerticalResolution);
+                rcImage.Width = (int)(dpi * scale * image.Width / image.HorizontalResolution);
+                rcImage.Height = (int)(dpi * scale * image.Height / image.VerticalResolution);
                 image.Dispose();
             }
             catch
@@ -248,18 +248,18 @@ internal class Command
         else
         {
             Size sizePlaten = CmdApi.GetPlatenScale(Option);
-            int rateCenterX = (sizePlaten.Width - rcImage.Width) / 2;
+            int centerX = (sizePlaten.Width - rcImage.Width) / 2;
             
             if(paser["O"].IsExist())
             {
                 Point point = paser["O"].ToPoint().Value;
-                rcImage.X = dpi * point.X / 254 + rateCenterX;
+                rcImage.X = dpi * point.X / 254 + centerX;
                 rcImage.Y = dpi * point.Y / 254;
             }
             else
             {
                 Rectangle rect = ((RectangleF)rcImage).RotatesAtCenter(angle).RectangeF().Spread();
-                rcImage.X = rateCenterX;
+                rcImage.X = centerX;
                 rcImage.Y = -rect.Top;
             }
         }
@@ -787,10 +787,10 @@ internal class Command
     {
         string fileData = paser["I"].ToFilePath();
         string fileInk = paser["A"].ToFilePath();
-        int offset = paser["W"].ToInteger();
+        int wait = paser["W"].ToInteger();
         string fileTemp = Path.GetTempFileName();
         string fileOut = paser["O"].ToFilePath();
-        int cmd = GTApi.StackData(fileData, fileInk, offset, fileTemp);
+        int cmd = GTApi.StackData(fileData, fileInk, wait, fileTemp);
         if(cmd < 0)
             return cmd;
 
@@ -886,9 +886,9 @@ internal class Command
     private int ExecuteSeparate()
     {
         string fileIn = paser["I"].ToFilePath();
-        string fileInk = paser["W"].ToFilePath();
-        string fileInk2 = paser["C"].ToFilePath();
-        int cmd = GTApi.SeparateData(fileIn, fileInk, fileInk2);
+        string fileWhite = paser["W"].ToFilePath();
+        string fileColor = paser["C"].ToFilePath();
+        int cmd = GTApi.SeparateData(fileIn, fileWhite, fileColor);
         if(cmd < 0)
             return cmd;
         return 0;
@@ -955,11 +955,11 @@ internal class Command
     }
     private int ExecuteStatus()
     {
-        string sendFile = paser["P"];
-        string infoFile = paser["S"].ToEmptyOrFilePath();
-        string sensorFile = paser["O"].ToEmptyOrFilePath();
-        string motorFile = paser["M"].ToEmptyOrFilePath();
-        return GTApi.GetStatus(sendFile, infoFile, sensorFile, motorFile);
+        string szPrinter = paser["P"];
+        string statFile = paser["S"].ToEmptyOrFilePath();
+        string optFile = paser["O"].ToEmptyOrFilePath();
+        string maintFile = paser["M"].ToEmptyOrFilePath();
+        return GTApi.GetStatus(szPrinter, statFile, optFile, maintFile);
     }
 
     private int CheckNumber()
@@ -995,11 +995,11 @@ internal class Command
     }
     private int ExecuteNumber()
     {
-        string sendFile = paser["P"];
+        string szPrinter = paser["P"];
         string numberFile = paser["D"].ToEmptyOrFilePath();
-        string infoFile = paser["S"].ToEmptyOrFilePath();
-        string motorFile = paser["M"].ToEmptyOrFilePath();
-        return GTApi.GetNumber(sendFile, numberFile, infoFile, motorFile);
+        string serialFile = paser["S"].ToEmptyOrFilePath();
+        string macFile = paser["M"].ToEmptyOrFilePath();
+        return GTApi.GetNumber(szPrinter, numberFile, serialFile, macFile);
     }
     
     private int CheckButton()
@@ -1031,9 +1031,9 @@ internal class Command
     }
     private int ExecuteButton(int type)
     {
-        string sendFile = paser["P"];
+        string szPrinter = paser["P"];
         int key = 840086684;
-        return GTApi.ControlPrinter(sendFile, 103, type, key ^ 0x5566CCAA);
+        return GTApi.ControlPrinter(szPrinter, 103, type, key ^ 0x5566CCAA);
     }
     
     private int CheckStart()
@@ -1065,9 +1065,9 @@ internal class Command
     }
     private int ExecuteStart()
     {
-        string sendFile = paser["P"];
+        string szPrinter = paser["P"];
         int key = 840086684;
-        return GTApi.ControlPrinter(sendFile, 10, 0, key ^ 0x5566CCAA);
+        return GTApi.ControlPrinter(szPrinter, 10, 0, key ^ 0x5566CCAA);
     }
 
     private int CheckHeight()
@@ -1106,10 +1106,10 @@ internal class Command
     {
         string[] hs = { "A", "B", "C", "D", "E", "F", "G", "H",
             "1", "2", "3", "4", "5", "6", "7", "8", "9", "0" };
-        string sendFile = paser["P"];
+        string szPrinter = paser["P"];
         int height = Array.IndexOf(hs, paser["H"]);
         int key = 840086684;
-        return GTApi.ControlPrinter(sendFile, 101, height, key ^ 0x5566CCAA);
+        return GTApi.ControlPrinter(szPrinter, 101, height, key ^ 0x5566CCAA);
     }
 
     private int CheckPlaten()
@@ -1141,9 +1141,9 @@ internal class Command
     }
     private int ExecutePlaten(int type)
     {
-        string sendFile = paser["P"];
+        string szPrinter = paser["P"];
         int key = 840086684;
-        return GTApi.ControlPrinter(sendFile, 102, type, key ^ 0x5566CCAA);
+        return GTApi.ControlPrinter(szPrinter, 102, type, key ^ 0x5566CCAA);
     }
 
     private int CheckGetLog()
@@ -1173,9 +1173,9 @@ internal class Command
     }
     private int ExecuteGetLog()
     {
-        string sendFile = paser["P"];
+        string szPrinter = paser["P"];
         string logFile = paser["L"].ToFilePath();
-        return GTApi.GetLog(sendFile, logFile);
+        return GTApi.GetLog(szPrinter, logFile);
     }
 
     private int CheckPickLog()
@@ -1201,12 +1201,12 @@ internal class Command
     private int ExecutePickLog()
     {
         string fileLog = paser["L"].ToFilePath();
-        string sendFile = paser["P"].ToFilePath();
-        string sensorFile = paser["O"].ToFilePath();
-        string motorFile = paser["M"].ToFilePath();
+        string printFile = paser["P"].ToFilePath();
+        string operFile = paser["O"].ToFilePath();
+        string maintFile = paser["M"].ToFilePath();
         long start = paser["S"].ToGTTime();
         long end = paser["E"].ToGTTime();
-        return GTApi.PickLog(fileLog, sendFile, sensorFile, motorFile, start, end);
+        return GTApi.PickLog(fileLog, printFile, operFile, maintFile, start, end);
     }
 
 }
